@@ -8,7 +8,7 @@ internal static class NativeMethods
     /// </summary>
     internal enum DwmWindowAttribute : uint
     {
-        CornerPreference = 33u,
+        WindowCornerPreference = 33u,
     }
 
     /// <summary>

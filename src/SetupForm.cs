@@ -142,6 +142,15 @@ public partial class SetupForm : Form
         }
     }
 
+    private void WebBrowser_Navigating(object sender, WebBrowserNavigatingEventArgs e)
+    {
+        if (!e.Url.ToString().StartsWith(_config.ApiUrl))
+        {
+            e.Cancel = true;
+            OpenUrl(e.Url.ToString());
+        }
+    }
+
     private bool CheckIEVersion()
     {
         return (webBrowser.Version.Major >= 11);
