@@ -110,7 +110,7 @@ internal static class LocalizedStrings
                     },
                     {
                         CancelKey,
-                        "Abbrechn"
+                        "Abbrechen"
                     },
                     {
                         ConfirmCancelKey,
