@@ -166,7 +166,7 @@ public sealed class InstallerBridge
 
     private async Task DownloadFileAsync(string url, string filePath)
     {
-        HttpClient client = new HttpClient();
+        using (HttpClient client = new HttpClient())
         using (HttpResponseMessage response = await client.GetAsync(url, HttpCompletionOption.ResponseHeadersRead))
         {
             if (!response.IsSuccessStatusCode)
