@@ -32,7 +32,7 @@ public partial class SetupForm : Form
     private bool _loading = true;
     public SetupForm()
     {
-        Icon = Resources2.AppIcon;
+        Icon = Resources.AppIcon;
         InitializeComponent();
         Text = LocalizedStrings.BrandSetupKey.Replace(":brand", "AldaRix");
 
@@ -266,7 +266,7 @@ public partial class SetupForm : Form
         loadingPictureBox.Anchor = (AnchorStyles)(((AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left) | AnchorStyles.Right));
         loadingPictureBox.BackColor = Color.Transparent;
         loadingPictureBox.BackgroundImageLayout = ImageLayout.None;
-        loadingPictureBox.Image = Resources2.LoadingImage;
+        loadingPictureBox.Image = Resources.LoadingImage;
         loadingPictureBox.Location = new Point(185, 206);
         loadingPictureBox.Name = "loadingPictureBox";
         loadingPictureBox.Size = new Size(100, 33);
@@ -291,7 +291,7 @@ public partial class SetupForm : Form
                     | AnchorStyles.Right));
         errorPictureBox.BackColor = Color.Transparent;
         errorPictureBox.BackgroundImageLayout = ImageLayout.None;
-        errorPictureBox.Image = Resources2.ErrorImage;
+        errorPictureBox.Image = Resources.ErrorImage;
         errorPictureBox.Location = new Point(((470 - 50) / 2), 147);
         errorPictureBox.Name = "errorPictureBox";
         errorPictureBox.Size = new Size(50, 33);

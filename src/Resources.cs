@@ -6,13 +6,13 @@ using System.Resources;
 
 [DebuggerNonUserCode]
 [GeneratedCode("System.Resources.Tools.StronglyTypedResourceBuilder", "16.0.0.0")]
-internal class Resources2
+internal class Resources
 {
     private static ResourceManager resourceMan;
 
     private static CultureInfo resourceCulture;
 
-    internal Resources2()
+    internal Resources()
     {
     }
 
@@ -22,7 +22,7 @@ internal class Resources2
         {
             if (resourceMan == null)
             {
-                resourceMan = new ResourceManager("Wand.App.Setup.Properties.Resources", typeof(Resources2).Assembly);
+                resourceMan = new ResourceManager("Wand.App.Setup.Properties.Resources", typeof(Resources).Assembly);
             }
             return resourceMan;
         }
