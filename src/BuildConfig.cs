@@ -28,9 +28,9 @@ internal class BuildConfig
     {
         switch (Channel)
         {
-        case 1:
+        case ChannelIo:
             return "io";
-        case 2:
+        case ChannelTest:
             return "test";
         default:
             return "com";
@@ -43,16 +43,16 @@ internal class BuildConfig
         // are open.
         using (FileStream fileStream = new FileStream(Assembly.GetExecutingAssembly().Location, FileMode.Open, FileAccess.Read, FileShare.ReadWrite, 16, true))
         {
-            byte[] array = new byte[32];
+            byte[] trailer = new byte[32];
             // Reads the 32-byte trailer. The first 16 bytes are the ASCII build id and byte 16 is
             // the channel.
-            fileStream.Seek(-(long)array.Length, SeekOrigin.End);
-            fileStream.Read(array, 0, array.Length);
-            string text = Encoding.ASCII.GetString(array, 0, 16);
+            fileStream.Seek(-trailer.Length, SeekOrigin.End);
+            fileStream.Read(trailer, 0, trailer.Length);
+            string buildId = Encoding.ASCII.GetString(trailer, 0, 16);
             // The id is kept only if all 16 characters are letters or digits. Otherwise it becomes
             // null and the channel is forced to 0, the com channel.
-            text = (text.All(char.IsLetterOrDigit) ? text : null);
-            return new BuildConfig(text, (text == null) ? (byte)0 : array[16]);
+            buildId = (buildId.All(char.IsLetterOrDigit) ? buildId : null);
+            return new BuildConfig(buildId, (buildId == null) ? ChannelCom : trailer[16]);
         }
     }
 }

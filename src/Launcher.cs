@@ -12,26 +12,26 @@ internal static class Launcher
     [STAThread]
     private static void Main(string[] args)
     {
-        string text = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
-        string text2 = Path.Combine(text, "Wand", "Wand.exe");
-        string text3 = Path.Combine(text, "AldaRix", "AldaRix.exe");
+        string localAppData = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
+        string wandPath = Path.Combine(localAppData, "Wand", "Wand.exe");
+        string aldarixPath = Path.Combine(localAppData, "AldaRix", "AldaRix.exe");
         // AldaRix launches directly only when it is installed and Wand is absent. If Wand exists,
         // this branch is skipped.
-        if (!File.Exists(text2) && File.Exists(text3))
+        if (!File.Exists(wandPath) && File.Exists(aldarixPath))
         {
-            Process.Start(new ProcessStartInfo(text3)
+            Process.Start(new ProcessStartInfo(aldarixPath)
             {
-                WorkingDirectory = Path.Combine(text, "AldaRix"),
+                WorkingDirectory = Path.Combine(localAppData, "AldaRix"),
             });
             return;
         }
         // Without --no-reinstall, an existing Wand install still falls through to the setup
         // window.
-        if (args.Contains("--no-reinstall") && File.Exists(text2))
+        if (args.Contains("--no-reinstall") && File.Exists(wandPath))
         {
-            Process.Start(new ProcessStartInfo(text2)
+            Process.Start(new ProcessStartInfo(wandPath)
             {
-                WorkingDirectory = Path.Combine(text, "Wand"),
+                WorkingDirectory = Path.Combine(localAppData, "Wand"),
             });
             return;
         }
