@@ -376,9 +376,8 @@ internal static class LocalizedStrings
         // Picks the table from the two-letter UI language code. An unlisted language, for example
         // "it", falls back to English as a whole.
         LocalizationTables tables = default(LocalizationTables);
-        string text = GetUiLanguage();
         tables.DefaultTranslations = Translations["en"];
-        if (!Translations.TryGetValue(text, out tables.ActiveTranslations))
+        if (!Translations.TryGetValue(GetUiLanguage(), out tables.ActiveTranslations))
         {
             tables.ActiveTranslations = tables.DefaultTranslations;
         }
