@@ -120,11 +120,9 @@ public partial class SetupForm : Form
 
     private void WebBrowser_DocumentCompleted(object sender, WebBrowserDocumentCompletedEventArgs e)
     {
-        var webBrowser = sender as WebBrowser;
         webBrowser.AllowNavigation = false;
 
-        var installerBridge = new InstallerBridge(this, this.webBrowser, SetupUrl);
-        webBrowser.ObjectForScripting = installerBridge;
+        webBrowser.ObjectForScripting = new InstallerBridge(this, webBrowser, SetupUrl);
 
         object readyResult = webBrowser.Document.InvokeScript("handleReady");
         bool isReady = readyResult is bool && (bool)readyResult;
