@@ -141,7 +141,6 @@ internal class SetupInstaller : IDisposable
             // gone.
             int exitCode = Process.ExitCode;
             Process.Dispose();
-            TaskCompletionSource<bool> completion = Completion;
             bool succeeded = exitCode == 0;
             if (!succeeded)
             {
@@ -149,7 +148,7 @@ internal class SetupInstaller : IDisposable
                 // runs when something was actually killed.
                 succeeded = KillOnRetry && Owner.KillRunningInstances() && await Owner.RunSilentlyAsync(false);
             }
-            completion.SetResult(succeeded);
+            Completion.SetResult(succeeded);
         }
     }
 }
