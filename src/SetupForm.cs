@@ -34,7 +34,7 @@ public partial class SetupForm : Form
     {
         Icon = Resources.AppIcon;
         InitializeComponent();
-        Text = LocalizedStrings.BrandSetupKey.Replace(":brand", "AldaRix");
+        Text = LocalizedStrings.BrandSetupKey.Replace(":brand", BrandConstants.BrandName);
 
         NativeMethods.CornerPreference attributeArg = NativeMethods.CornerPreference.Round;
         if (NativeMethods.DwmSetWindowAttribute(Handle, NativeMethods.DwmWindowAttribute.WindowCornerPreference, ref attributeArg, sizeof(uint)) != 0)
@@ -48,7 +48,7 @@ public partial class SetupForm : Form
         manualDownloadButton.FlatAppearance.MouseOverBackColor = Color.FromArgb(20, 20, 20);
         manualDownloadButton.FlatAppearance.MouseDownBackColor = Color.FromArgb(40, 40, 40);
 
-        errorLabel.Text = LocalizedStrings.ConnectionErrorKey.Replace(":brand", "AldaRix");
+        errorLabel.Text = LocalizedStrings.ConnectionErrorKey.Replace(":brand", BrandConstants.BrandName);
         retryButton.Text = LocalizedStrings.RetryKey;
         manualDownloadButton.Text = LocalizedStrings.ManualDownloadKey;
         linkCancel.Text = LocalizedStrings.CancelKey;
@@ -105,7 +105,7 @@ public partial class SetupForm : Form
     {
         if (e.CloseReason == CloseReason.UserClosing)
         {
-            if (MessageBox.Show(this, LocalizedStrings.ConfirmCancelKey, LocalizedStrings.BrandSetupKey.Replace(":brand", "AldaRix"), MessageBoxButtons.YesNoCancel, MessageBoxIcon.Warning) != DialogResult.Yes)
+            if (MessageBox.Show(this, LocalizedStrings.ConfirmCancelKey, LocalizedStrings.BrandSetupKey.Replace(":brand", BrandConstants.BrandName), MessageBoxButtons.YesNoCancel, MessageBoxIcon.Warning) != DialogResult.Yes)
             {
                 e.Cancel = true;
             }
@@ -213,7 +213,7 @@ public partial class SetupForm : Form
             }
             catch
             {
-                MessageBox.Show(this, LocalizedStrings.UrlErrorKey.Replace(":url", url), LocalizedStrings.BrandSetupKey.Replace(":brand", "AldaRix"), MessageBoxButtons.OK, MessageBoxIcon.Error);
+                MessageBox.Show(this, LocalizedStrings.UrlErrorKey.Replace(":url", url), LocalizedStrings.BrandSetupKey.Replace(":brand", BrandConstants.BrandName), MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
     }

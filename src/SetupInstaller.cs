@@ -30,7 +30,7 @@ internal class SetupInstaller : IDisposable
     /// </summary>
     internal static SetupInstaller CreateTempInstaller()
     {
-        return new SetupInstaller(string.Format("{0}{1}-Setup-{2}.exe", Path.GetTempPath(), "AldaRix", DateTime.UtcNow.Ticks));
+        return new SetupInstaller(string.Format("{0}{1}-Setup-{2}.exe", Path.GetTempPath(), BrandConstants.BrandName, DateTime.UtcNow.Ticks));
     }
 
     /// <summary>
