@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.Runtime.InteropServices;
 
 /// <summary>
 /// Each field starts out holding a lookup key. The static constructor then replaces it with the
@@ -423,7 +422,6 @@ internal static class LocalizedStrings
         return tables.ActiveTranslations[key];
     }
 
-    [StructLayout(LayoutKind.Auto)]
     private struct LocalizationTables
     {
         public Dictionary<string, string> ActiveTranslations;
